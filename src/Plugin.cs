@@ -1,7 +1,9 @@
 using BepInEx;
+using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using System.Reflection;
+using UnityEngine;
 
 namespace ModSettings
 {
@@ -13,6 +15,7 @@ namespace ModSettings
         public const string PluginVersion = "1.0.0";
 
         static internal ManualLogSource Log;
+        static internal ConfigEntry<KeyboardShortcut> OpenKey;
         private readonly Harmony harmony = new Harmony(PluginGUID);
 
         private void Awake()
@@ -20,14 +23,14 @@ namespace ModSettings
             // Log is set before patching so the patches and ModCatalog can log from the first call
             // on.
             Log = base.Logger;
+            OptionsAccess.Init();
+            OpenKey = Config.Bind("General", "OpenKey", new KeyboardShortcut(KeyCode.F8),
+                new ConfigDescription("Opens the Options screen on the Mods tab.", null,
+                    new ConfigurationManagerAttributes { DispName = "Open key", Order = 0 }));
+            // HotkeyController does the per-frame work: rebind capture, saves and the open key.
+            gameObject.AddComponent<HotkeyController>();
             harmony.PatchAll(Assembly.GetExecutingAssembly());
             Log.LogInfo($"{PluginName} {PluginVersion} loaded");
-        }
-
-        private void Update()
-        {
-            // Runs once per frame, so Tick must stay cheap.
-            SettingsWindow.Tick();
         }
 
         private void OnDestroy()

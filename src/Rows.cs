@@ -15,7 +15,7 @@ namespace ModSettings
         /// <summary>
         /// A row for one setting: the name and its description under it.
         /// </summary>
-        public static SettingRow Row(string label, string description)
+        public static SettingRow Row(string label, string description = null)
         {
             var row = new SettingRow();
             var cell = new VisualElement();
@@ -118,7 +118,7 @@ namespace ModSettings
                 // from the range, and the handle is moved to the snapped value without firing
                 // again.
                 float value = integer
-                    ? ValueParsing.SnapInteger(e.newValue)
+                    ? (float)ValueParsing.SnapInteger(e.newValue)
                     : ValueParsing.RoundToStep(e.newValue, low, high);
                 slider.SetValueWithoutNotify(value);
                 valueLabel.text = ValueParsing.FormatSlider(value, integer);
