@@ -85,6 +85,7 @@ namespace Ox1
             stack.PushActiveScene(first);
         }
 
-        internal static void Close(MenuSceneStack stack) => _stack.Remove(stack);
+        /// <summary>Closes a stack; a destroyed stack is closed too.</summary>
+        public static void Close(MenuSceneStack stack) => _stack.Remove(stack);
     }
 }

@@ -208,17 +208,18 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame with exactly these keys down: time advances, the keyboard takes the keys and
-        /// the game's input handlers run, then Update on active behaviours, then each panel's
-        /// scheduled work and layout.
+        /// One frame, with these keys down for it alone: time advances, the keys go down and the
+        /// game's input handlers run, then Update on active behaviours, then each panel's scheduled
+        /// work and layout, and the keys go up.
         /// </summary>
-        public static void RunFrame(params Key[] held)
+        public static void RunFrame(params Key[] pressed)
         {
             Time.frameCount++;
             Time.unscaledTime = Time.frameCount / 60f;
-            Keyboard.current.Update(held);
+            Keyboard.current.Update(pressed);
             GameObject.UpdateAll();
             foreach (Panel panel in Panel.Live.ToList()) panel.Update();
+            Keyboard.current.Update(Array.Empty<Key>());
         }
 
         /// <summary>As the game quits: every object is disabled, then destroyed.</summary>
