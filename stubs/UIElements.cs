@@ -374,13 +374,8 @@ namespace UnityEngine.UIElements
 
     public sealed class ChangeEvent<T> : EventBase
     {
-        public ChangeEvent(T previousValue, T newValue)
-        {
-            this.previousValue = previousValue;
-            this.newValue = newValue;
-        }
+        public ChangeEvent(T newValue) => this.newValue = newValue;
 
-        public T previousValue { get; }
         public T newValue { get; }
     }
 
@@ -438,7 +433,7 @@ namespace UnityEngine.UIElements
             {
                 T previous = _value;
                 SetValueWithoutNotify(value);
-                if (!EqualityComparer<T>.Default.Equals(previous, _value)) SendEvent(new ChangeEvent<T>(previous, _value));
+                if (!EqualityComparer<T>.Default.Equals(previous, _value)) SendEvent(new ChangeEvent<T>(_value));
             }
         }
 

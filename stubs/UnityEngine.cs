@@ -158,8 +158,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
 
-        public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
-
         /// <summary>The first T on this object or a parent; inactive ones only when asked.</summary>
         public T GetComponentInParent<T>(bool includeInactive) where T : class
         {
