@@ -137,6 +137,9 @@ public class ModsTabTests
             game.Run("slide 0.456");
             Assert.Equal(0.46f, (float)Game.Value("test.alpha", "Editors", "Volume"), 5);
             Assert.Equal("0.46", game.Row("Volume").Q<Label>(className: "slider-value-label").text);
+            game.Control("Speed").Focus();
+            game.Run("slide 0.3");
+            Assert.Equal(0.3, Game.Value("test.alpha", "Editors", "Speed"));
 
             var scale = (TextField)game.Control("Scale");
             scale.Focus();

@@ -51,6 +51,7 @@ namespace TestMods
             Config.Bind("Editors", "Count", 5, new ConfigDescription("", new AcceptableValueRange<int>(0, 10)));
             Config.Bind("Editors", "Volume", 0.5f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 1f)));
             Config.Bind("Editors", "Scale", 1.5);
+            Config.Bind("Editors", "Speed", 1.0, new ConfigDescription("", new AcceptableValueRange<double>(0.0, 2.0)));
             Config.Bind("Editors", "Greeting", "Hello");
             Config.Bind("Editors", "Layers", Layers.Ground | Layers.Water);
             Config.Bind("Editors", "ActionKey", new KeyboardShortcut(KeyCode.G));
