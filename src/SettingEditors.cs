@@ -101,7 +101,7 @@ namespace ModSettings
                         // The float is widened through its shortest text, so 0.3 reaches a double
                         // setting as 0.3 and not 0.30000001192092896.
                         v => set(Convert.ChangeType(integer ? ValueParsing.SnapInteger(v)
-                                                    : double.Parse(v.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture), type,
+                                                    : double.Parse(ValueParsing.Format(v), CultureInfo.InvariantCulture), type,
                                                     CultureInfo.InvariantCulture)),
                         out refresh);
                     break;
