@@ -138,7 +138,7 @@ internal sealed class HotkeyController : MonoBehaviour
         RestoreFocusName();
         _focusSwapped = optionsScene;
         _originalFocusName = optionsScene.DefaultFocusElementName;
-        optionsScene.DefaultFocusElementName = "ModsTabBtn";
+        optionsScene.DefaultFocusElementName = ModsTabInstaller.ButtonName;
 
         // Pending only for the duration of the push, and cleared by the finally even if the push
         // throws.
