@@ -1,5 +1,6 @@
 using Ox1;
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Trash;
 using UnityEngine;
@@ -109,7 +110,7 @@ internal sealed class HotkeyController : MonoBehaviour
     private static bool OtherMenuOpen(MenuSceneStack stack, MenuScene hostScene, MenuScene optionsScene)
     {
         // A null field or value, when the lookup fails, counts as no other stacks open.
-        System.Collections.Generic.List<MenuSceneStack> open = OpenStacks?.GetValue(null) as System.Collections.Generic.List<MenuSceneStack>;
+        List<MenuSceneStack> open = OpenStacks?.GetValue(null) as List<MenuSceneStack>;
         if (open != null)
         {
             foreach (MenuSceneStack candidate in open)

@@ -119,7 +119,7 @@ internal static class KeyRebind
             Action restore = _restore;
             End();
             // Backspace stores an empty shortcut, unbinding the setting.
-            commit((code == KeyCode.Backspace ? KeyboardShortcut.Empty : new KeyboardShortcut(code, HeldModifiers(keyboard))));
+            commit(code == KeyCode.Backspace ? KeyboardShortcut.Empty : new KeyboardShortcut(code, HeldModifiers(keyboard)));
             restore();
             return;
         }

@@ -116,7 +116,7 @@ internal sealed class ModsTab
         VisualElement last = _container.Query<VisualElement>()
             .Where(v => v.focusable && v.canGrabFocus).ToList().LastOrDefault();
         // With no focusable setting the picker is both edges, so focus stays on it.
-        _wireEdges(_picker, last ?? (VisualElement)_picker);
+        _wireEdges(_picker, last ?? _picker);
     }
 
     private readonly static HashSet<string> LoggedRows = new HashSet<string>();

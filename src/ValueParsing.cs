@@ -49,7 +49,7 @@ namespace ModSettings
         {
             // Step is two decades below the range size, e.g. a range of 0 to 50 gives step 0.1 and
             // 3.14159 snaps to 3.1. Ranges under 1e-6 use step 1e-8.
-            var step = Math.Pow(10, Math.Floor(Math.Log10(Math.Max((double)(high - low), 1e-6))) - 2);
+            var step = Math.Pow(10, Math.Floor(Math.Log10(Math.Max(high - low, 1e-6))) - 2);
             var snapped = Math.Round(value / step) * step;
             // Snapping may overshoot, so the result is clamped back into the range.
             return (float)Math.Min(high, Math.Max(low, snapped));
